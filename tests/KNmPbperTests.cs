@@ -102,6 +102,7 @@ namespace KNmPbperBD.Tests
             object pDataOUT;
             Assert.Equal(2, server.Generic(new object[] { "x", 6 }, out pDataOUT));
             Assert.Equal(new object[] { "x", 6 }, (object[])pDataOUT);
+            Assert.Equal("Generic (job06): [\"x\", 6]", UltimaLlamada("job06"));
             server.Dispose();
         }
 
@@ -138,6 +139,7 @@ namespace KNmPbperBD.Tests
         {
             KNmPbper server = Conectar(Servidor.Puerto, "job10");
             Assert.Equal(3, server.GenerarRMT(new object[] { "a", "b", "c" }));
+            Assert.Equal("GenerarRMT (job10): [\"a\", \"b\", \"c\"]", UltimaLlamada("job10"));
             server.Dispose();
         }
 
