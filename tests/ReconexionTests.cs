@@ -1,3 +1,4 @@
+using System;
 using System.Linq;
 using System.Runtime.InteropServices;
 using System.ServiceModel;
@@ -7,10 +8,12 @@ using Xunit;
 namespace KNmPbperBD.Tests
 {
     // Cierra o reinicia el servidor de aplicaciones en el mismo puerto: la sesión del cliente se pierde
-    public class ReconexionTests
+    public class ReconexionTests : IDisposable
     {
         const int Puerto = 8802;
         ServiceHost host = AppServer.AppServer.Iniciar(Puerto);
+
+        public void Dispose() { host.Close(); }
 
         void Reiniciar()
         {
@@ -21,50 +24,36 @@ namespace KNmPbperBD.Tests
         [Fact]
         public void Job13_ReconectaIngresaDeNuevoYRepite()
         {
-            try
-            {
-                KNmPbper server = KNmPbperTests.Conectar(Puerto, "job13");
-                Reiniciar();
-                int RecsOut;
-                object Params = "", OwnerData = "";
-                Assert.Null(server.AS_GetRecords("dspJob13", 1, out RecsOut, 0, "", ref Params, ref OwnerData));
-                string[] llamadas;
-                lock (AppServer.AppServer.Llamadas)
-                    llamadas = AppServer.AppServer.Llamadas.Where(l => l.Contains("job13")).ToArray();
-                Assert.Equal("ProgramLogin (): [\"job13\"]", llamadas[llamadas.Length - 2]);
-                Assert.StartsWith("AS_GetRecords (job13)", llamadas.Last());
-                server.Dispose();
+            KNmPbper server = KNmPbperTests.Conectar(Puerto, "job13");
+            Reiniciar();
+            int RecsOut;
+            object Params = "", OwnerData = "";
+            Assert.Null(server.AS_GetRecords("dspJob13", 1, out RecsOut, 0, "", ref Params, ref OwnerData));
+            string[] llamadas;
+            lock (AppServer.AppServer.Llamadas)
+                llamadas = AppServer.AppServer.Llamadas.Where(l => l.Contains("job13")).ToArray();
+            Assert.Equal("ProgramLogin (): [\"job13\"]", llamadas[llamadas.Length - 2]);
+            Assert.StartsWith("AS_GetRecords (job13)", llamadas.Last());
+            server.Dispose();
 
-                server = new KNmPbper();
-                server.Set_Appserver("localhost", Puerto.ToString());
-                object p_data_out;
-                string p_txtError;
-                Assert.Equal(1, server.ProgramLogin(new object[] { "" }, out p_data_out, out p_txtError));
-                Reiniciar();
-                COMException ex = Assert.Throws<COMException>(() => server.AS_GetRecords("dspJob13", 1, out RecsOut, 0, "", ref Params, ref OwnerData));
-                Assert.Equal(p_txtError, ex.Message);
-            }
-            finally
-            {
-                host.Close();
-            }
+            server = new KNmPbper();
+            server.Set_Appserver("localhost", Puerto.ToString());
+            object p_data_out;
+            string p_txtError;
+            Assert.Equal(1, server.ProgramLogin(new object[] { "" }, out p_data_out, out p_txtError));
+            Reiniciar();
+            COMException ex = Assert.Throws<COMException>(() => server.AS_GetRecords("dspJob13", 1, out RecsOut, 0, "", ref Params, ref OwnerData));
+            Assert.Equal(p_txtError, ex.Message);
         }
 
         [Fact]
         public void Job14_ConexionPerdidaComoCOMException()
         {
-            try
-            {
-                KNmPbper server = KNmPbperTests.Conectar(Puerto, "job14b");
-                Reiniciar();
-                object pDataOUT;
-                COMException ex = Assert.Throws<COMException>(() => server.Generic(new object[] { "x" }, out pDataOUT));
-                Assert.EndsWith("El tiempo de inactividad ha sido superado, por favor ingrese nuevamente", ex.Message);
-            }
-            finally
-            {
-                host.Close();
-            }
+            KNmPbper server = KNmPbperTests.Conectar(Puerto, "job14b");
+            Reiniciar();
+            object pDataOUT;
+            COMException ex = Assert.Throws<COMException>(() => server.Generic(new object[] { "x" }, out pDataOUT));
+            Assert.EndsWith("El tiempo de inactividad ha sido superado, por favor ingrese nuevamente", ex.Message);
         }
 
         [Fact]
