@@ -2,8 +2,12 @@ using System;
 using System.Linq;
 using System.Runtime.InteropServices;
 using System.ServiceModel;
+using System.Threading;
 using KNmPbperBD;
 using Xunit;
+
+// Una clase de pruebas a la vez: el WCF de Mono falla con varias en paralelo
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
 
 namespace KNmPbperBD.Tests
 {
@@ -17,6 +21,9 @@ namespace KNmPbperBD.Tests
 
     public class KNmPbperTests : IClassFixture<Servidor>
     {
+        // El WCF de Mono pierde una conexión nueva que llega mientras cierra la sesión de la prueba anterior
+        public KNmPbperTests() { Thread.Sleep(100); }
+
         internal static KNmPbper Conectar(int puerto, string usuario)
         {
             KNmPbper server = new KNmPbper();

@@ -2,6 +2,7 @@ using System;
 using System.Linq;
 using System.Runtime.InteropServices;
 using System.ServiceModel;
+using System.Threading;
 using KNmPbperBD;
 using Xunit;
 
@@ -35,6 +36,7 @@ namespace KNmPbperBD.Tests
             Assert.Equal("ProgramLogin (): [\"job13\"]", llamadas[llamadas.Length - 2]);
             Assert.StartsWith("AS_GetRecords (job13)", llamadas.Last());
             server.Dispose();
+            Thread.Sleep(100);
 
             server = new KNmPbper();
             server.Set_Appserver("localhost", Puerto.ToString());
