@@ -73,6 +73,8 @@ namespace KNmPbperBD
             g_valueA = valueA;
             g_valueB = valueB;
             ServiceWrapper<IKNmPbperWCF> serviceWrapper = new ServiceWrapper<IKNmPbperWCF>(valueA, valueB);           
+            if (com != null)
+                ((IClientChannel)com).Abort();
             com = serviceWrapper.Channel;
             serviceWrapper = null;            
         }
@@ -109,14 +111,9 @@ namespace KNmPbperBD
                 else
                     return retObj;
              }
-            catch(TimeoutException)
+            catch(TimeoutException ex)
             {
-                InicializaServer();
-                object retObj = com.AS_ApplyUpdates(ProviderName, Delta, MaxErrors, out ErrorCount, ref OwnerData);
-                if (retObj == null)
-                    return DBNull.Value;
-                else
-                    return retObj;
+                throw new COMException(ex.GetType().FullName + Message);
             }
             catch(Exception ex)
             {
@@ -532,14 +529,9 @@ namespace KNmPbperBD
                 pDataOUT = pDataOUT1;
                 return (ret);
             }
-            catch (TimeoutException)
+            catch (TimeoutException ex)
             {
-                InicializaServer();
-                object[] pData = (object[])pDataIN;
-                object[] pDataOUT1;
-                int ret = com.EjecutarSQL(pData, out pDataOUT1, out pStError);
-                pDataOUT = pDataOUT1;
-                return (ret); 
+                throw new COMException(ex.GetType().FullName + "  " + Message);
             }
             catch (Exception ex)
             {

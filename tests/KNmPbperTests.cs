@@ -1,5 +1,6 @@
 using System;
 using System.Linq;
+using System.Reflection;
 using System.Runtime.InteropServices;
 using System.ServiceModel;
 using System.Threading;
@@ -38,6 +39,20 @@ namespace KNmPbperBD.Tests
         {
             lock (AppServer.AppServer.Llamadas)
                 return AppServer.AppServer.Llamadas.Last(l => l.Contains("(" + usuario + ")"));
+        }
+
+        // El servidor tarda más que el tiempo de espera del canal: la llamada no se repite en una sesión nueva
+        internal static void ServidorLento(KNmPbper server, Action llamada)
+        {
+            IContextChannel canal = (IContextChannel)typeof(KNmPbper).GetField("com", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(server);
+            canal.OperationTimeout = TimeSpan.FromMilliseconds(500);
+            Thread ocupado = new Thread(() => { lock (AppServer.AppServer.Llamadas) Thread.Sleep(1000); });
+            ocupado.Start();
+            Thread.Sleep(100);
+            COMException ex = Assert.Throws<COMException>(() => llamada());
+            Assert.EndsWith("El tiempo de inactividad ha sido superado, por favor ingrese nuevamente", ex.Message);
+            ocupado.Join();
+            Thread.Sleep(100);
         }
 
         [Fact]
@@ -89,6 +104,7 @@ namespace KNmPbperBD.Tests
             Assert.Equal(DBNull.Value, server.AS_ApplyUpdates("dspJob04", new byte[] { 4, 5 }, 0, out ErrorCount, ref OwnerData));
             Assert.Equal(0, ErrorCount);
             Assert.Equal(new byte[] { 4, 5 }, server.AS_GetRecords("dspJob04", -1, out RecsOut, 0, "", ref Params, ref OwnerData));
+            ServidorLento(server, () => server.AS_ApplyUpdates("dspJob04", new byte[] { 6 }, 0, out ErrorCount, ref OwnerData));
             server.Dispose();
         }
 
@@ -169,6 +185,7 @@ namespace KNmPbperBD.Tests
             Assert.Equal(new object[] { "SELECT 1", 12 }, (object[])pDataOUT);
             Assert.Equal(1, server.EjecutarSQL(new object[] { "" }, out pDataOUT, out pStError));
             Assert.Contains("SQL", pStError);
+            ServidorLento(server, () => server.EjecutarSQL(new object[] { "UPDATE t SET n = n + 1" }, out pDataOUT, out pStError));
             server.Dispose();
         }
 
