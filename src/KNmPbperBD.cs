@@ -76,7 +76,6 @@ namespace KNmPbperBD
             if (com != null)
                 ((IClientChannel)com).Abort();
             com = serviceWrapper.Channel;
-            serviceWrapper = null;            
         }
 
 
@@ -305,9 +304,8 @@ namespace KNmPbperBD
             try
             {
                 g_data_in = p_data_in;
-                object[] pDataIN = (object[])p_data_in;
                 object[] pDataOUT; 
-                int ret = com.ProgramLogin(pDataIN, out pDataOUT, out p_txtError);    
+                int ret = com.ProgramLogin((object[])p_data_in, out pDataOUT, out p_txtError);    
                 p_data_out = pDataOUT;
                 return (ret);
             }
@@ -427,9 +425,8 @@ namespace KNmPbperBD
         {
             try
             {
-                object[] pArrPrograma1 = (object[])pArrPrograma;
                 object[] pDataOUT1;    
-                com.BuscarPathProgramaArreglo(pArrPrograma1, pStParams, pStTipUsua, pStCodUsua, out pDataOUT1);
+                com.BuscarPathProgramaArreglo((object[])pArrPrograma, pStParams, pStTipUsua, pStCodUsua, out pDataOUT1);
                 pDataOUT = pDataOUT1;
             }
             catch (FaultException ex)
@@ -456,9 +453,7 @@ namespace KNmPbperBD
         {
             try
             {
-                object[] pData = (object[])pDataIN;                
-                int ret = com.GenerarRMT(pData);
-                return (ret);
+                return com.GenerarRMT((object[])pDataIN);
             }
             catch (FaultException ex)
             {
@@ -483,8 +478,7 @@ namespace KNmPbperBD
         {
             try
             {
-                object[] pData = (object[])pDataIN;               
-                com.AsignaEmpresa(pData);
+                com.AsignaEmpresa((object[])pDataIN);
             }
             catch (FaultException ex)
             {
@@ -510,9 +504,8 @@ namespace KNmPbperBD
 
             try
             {
-                object[] pData = (object[])pDataIN;
                 object[] pDataOUT1;
-                int ret = com.EjecutarSQL(pData, out pDataOUT1, out pStError);
+                int ret = com.EjecutarSQL((object[])pDataIN, out pDataOUT1, out pStError);
                 pDataOUT = pDataOUT1;
                 return (ret);
             }
@@ -523,9 +516,8 @@ namespace KNmPbperBD
             catch (CommunicationException)
             {
                 InicializaServer();
-                object[] pData = (object[])pDataIN;
                 object[] pDataOUT1;
-                int ret = com.EjecutarSQL(pData, out pDataOUT1, out pStError);
+                int ret = com.EjecutarSQL((object[])pDataIN, out pDataOUT1, out pStError);
                 pDataOUT = pDataOUT1;
                 return (ret);
             }
