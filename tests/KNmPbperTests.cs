@@ -56,15 +56,15 @@ namespace KNmPbperBD.Tests
         }
 
         [Fact]
-        public void Job01_ConectaYCierraElCanal()
+        public void ConectaYCierraElCanal()
         {
-            KNmPbper server = Conectar(Servidor.Puerto, "job01");
+            KNmPbper server = Conectar(Servidor.Puerto, "conecta");
             server.Dispose();
             Assert.Throws<COMException>(() => server.BuscarFechaServidor());
         }
 
         [Fact]
-        public void Job02_ProgramLogin()
+        public void ProgramLoginIngresaORechaza()
         {
             KNmPbper server = new KNmPbper();
             server.Set_Appserver("localhost", Servidor.Puerto.ToString());
@@ -72,113 +72,113 @@ namespace KNmPbperBD.Tests
             string p_txtError;
             Assert.Equal(1, server.ProgramLogin(new object[] { "" }, out p_data_out, out p_txtError));
             Assert.Contains("usuario", p_txtError);
-            Assert.Equal(0, server.ProgramLogin(new object[] { "job02" }, out p_data_out, out p_txtError));
-            Assert.Equal("job02", ((object[])p_data_out)[0]);
+            Assert.Equal(0, server.ProgramLogin(new object[] { "ingresa" }, out p_data_out, out p_txtError));
+            Assert.Equal("ingresa", ((object[])p_data_out)[0]);
             server.Dispose();
         }
 
         [Fact]
-        public void Job03_LeeDatosPorProveedor()
+        public void LeeDatosPorProveedor()
         {
-            KNmPbper server = Conectar(Servidor.Puerto, "job03");
+            KNmPbper server = Conectar(Servidor.Puerto, "lee");
             int ErrorCount, RecsOut;
             object OwnerData = "dueño", Params = "";
-            server.AS_ApplyUpdates("dspJob03", new byte[] { 3 }, 0, out ErrorCount, ref OwnerData);
-            Assert.Contains("dspJob03", ((string)server.AS_GetProviderNames()).Split(','));
-            Assert.Equal("dspJob03 \"dueño\"", server.AS_GetParams("dspJob03", ref OwnerData));
-            Assert.Equal(new byte[] { 3 }, server.AS_GetRecords("dspJob03", -1, out RecsOut, 0, "", ref Params, ref OwnerData));
+            server.AS_ApplyUpdates("dspLee", new byte[] { 3 }, 0, out ErrorCount, ref OwnerData);
+            Assert.Contains("dspLee", ((string)server.AS_GetProviderNames()).Split(','));
+            Assert.Equal("dspLee \"dueño\"", server.AS_GetParams("dspLee", ref OwnerData));
+            Assert.Equal(new byte[] { 3 }, server.AS_GetRecords("dspLee", -1, out RecsOut, 0, "", ref Params, ref OwnerData));
             Assert.Equal(1, RecsOut);
             Assert.Null(server.AS_GetRecords("dspSinDatos", -1, out RecsOut, 0, "", ref Params, ref OwnerData));
             Assert.Equal(0, RecsOut);
-            Assert.Equal("dspJob03 \"fila\" 2", server.AS_RowRequest("dspJob03", "fila", 2, ref OwnerData));
-            Assert.Equal("dspJob03 [\"a\", 1]", server.AS_DataRequest("dspJob03", new object[] { "a", 1 }));
+            Assert.Equal("dspLee \"fila\" 2", server.AS_RowRequest("dspLee", "fila", 2, ref OwnerData));
+            Assert.Equal("dspLee [\"a\", 1]", server.AS_DataRequest("dspLee", new object[] { "a", 1 }));
             server.Dispose();
         }
 
         [Fact]
-        public void Job04_GuardaCambiosPorProveedor()
+        public void GuardaCambiosPorProveedor()
         {
-            KNmPbper server = Conectar(Servidor.Puerto, "job04");
+            KNmPbper server = Conectar(Servidor.Puerto, "guarda");
             int ErrorCount = -1, RecsOut;
             object OwnerData = "", Params = "";
-            Assert.Equal(DBNull.Value, server.AS_ApplyUpdates("dspJob04", new byte[] { 4, 5 }, 0, out ErrorCount, ref OwnerData));
+            Assert.Equal(DBNull.Value, server.AS_ApplyUpdates("dspGuarda", new byte[] { 4, 5 }, 0, out ErrorCount, ref OwnerData));
             Assert.Equal(0, ErrorCount);
-            Assert.Equal(new byte[] { 4, 5 }, server.AS_GetRecords("dspJob04", -1, out RecsOut, 0, "", ref Params, ref OwnerData));
-            ServidorLento(server, () => server.AS_ApplyUpdates("dspJob04", new byte[] { 6 }, 0, out ErrorCount, ref OwnerData));
+            Assert.Equal(new byte[] { 4, 5 }, server.AS_GetRecords("dspGuarda", -1, out RecsOut, 0, "", ref Params, ref OwnerData));
+            ServidorLento(server, () => server.AS_ApplyUpdates("dspGuarda", new byte[] { 6 }, 0, out ErrorCount, ref OwnerData));
             server.Dispose();
         }
 
         [Fact]
-        public void Job05_EjecutaComandoDeProveedor()
+        public void EjecutaComandoDeProveedor()
         {
-            KNmPbper server = Conectar(Servidor.Puerto, "job05");
+            KNmPbper server = Conectar(Servidor.Puerto, "ejecuta");
             object Params = 5, OwnerData = "";
-            server.AS_Execute("dspJob05", "DELETE FROM t", ref Params, ref OwnerData);
-            Assert.Equal("AS_Execute (job05): \"dspJob05\", \"DELETE FROM t\", 5, \"\"", UltimaLlamada("job05"));
+            server.AS_Execute("dspEjecuta", "DELETE FROM t", ref Params, ref OwnerData);
+            Assert.Equal("AS_Execute (ejecuta): \"dspEjecuta\", \"DELETE FROM t\", 5, \"\"", UltimaLlamada("ejecuta"));
             server.Dispose();
         }
 
         [Fact]
-        public void Job06_Generic()
+        public void Generic()
         {
-            KNmPbper server = Conectar(Servidor.Puerto, "job06");
+            KNmPbper server = Conectar(Servidor.Puerto, "generic");
             object pDataOUT;
             Assert.Equal(2, server.Generic(new object[] { "x", 6 }, out pDataOUT));
             Assert.Equal(new object[] { "x", 6 }, (object[])pDataOUT);
-            Assert.Equal("Generic (job06): [\"x\", 6]", UltimaLlamada("job06"));
+            Assert.Equal("Generic (generic): [\"x\", 6]", UltimaLlamada("generic"));
             server.Dispose();
         }
 
         [Fact]
-        public void Job07_FechaDelServidor()
+        public void FechaDelServidor()
         {
-            KNmPbper server = Conectar(Servidor.Puerto, "job07");
+            KNmPbper server = Conectar(Servidor.Puerto, "fecha");
             Assert.InRange(server.BuscarFechaServidor(), DateTime.Now.AddMinutes(-1), DateTime.Now.AddMinutes(1));
-            Assert.StartsWith("BuscarFechaServidor (job07)", UltimaLlamada("job07"));
+            Assert.StartsWith("BuscarFechaServidor (fecha)", UltimaLlamada("fecha"));
             server.Dispose();
         }
 
         [Fact]
-        public void Job08_ActualizarSalidas()
+        public void ActualizarSalidas()
         {
-            KNmPbper server = Conectar(Servidor.Puerto, "job08");
+            KNmPbper server = Conectar(Servidor.Puerto, "salidas");
             server.ActualizarSalidas("PROG08");
-            Assert.Equal("ActualizarSalidas (job08): \"PROG08\"", UltimaLlamada("job08"));
+            Assert.Equal("ActualizarSalidas (salidas): \"PROG08\"", UltimaLlamada("salidas"));
             server.Dispose();
         }
 
         [Fact]
-        public void Job09_BuscarPathProgramaArreglo()
+        public void BuscarPathProgramaArreglo()
         {
-            KNmPbper server = Conectar(Servidor.Puerto, "job09");
+            KNmPbper server = Conectar(Servidor.Puerto, "path");
             object pDataOUT;
-            server.BuscarPathProgramaArreglo(new object[] { "NM01", "NM02" }, "/kactus", "A", "job09", out pDataOUT);
+            server.BuscarPathProgramaArreglo(new object[] { "NM01", "NM02" }, "/kactus", "A", "path", out pDataOUT);
             Assert.Equal(new object[] { "/kactus/NM01.exe", "/kactus/NM02.exe" }, (object[])pDataOUT);
             server.Dispose();
         }
 
         [Fact]
-        public void Job10_GenerarRMT()
+        public void GenerarRMT()
         {
-            KNmPbper server = Conectar(Servidor.Puerto, "job10");
+            KNmPbper server = Conectar(Servidor.Puerto, "rmt");
             Assert.Equal(3, server.GenerarRMT(new object[] { "a", "b", "c" }));
-            Assert.Equal("GenerarRMT (job10): [\"a\", \"b\", \"c\"]", UltimaLlamada("job10"));
+            Assert.Equal("GenerarRMT (rmt): [\"a\", \"b\", \"c\"]", UltimaLlamada("rmt"));
             server.Dispose();
         }
 
         [Fact]
-        public void Job11_AsignaEmpresa()
+        public void AsignaEmpresa()
         {
-            KNmPbper server = Conectar(Servidor.Puerto, "job11");
+            KNmPbper server = Conectar(Servidor.Puerto, "empresa");
             server.AsignaEmpresa(new object[] { "EMP11" });
-            Assert.Equal("AsignaEmpresa (job11): [\"EMP11\"]", UltimaLlamada("job11"));
+            Assert.Equal("AsignaEmpresa (empresa): [\"EMP11\"]", UltimaLlamada("empresa"));
             server.Dispose();
         }
 
         [Fact]
-        public void Job12_EjecutarSQL()
+        public void EjecutarSQL()
         {
-            KNmPbper server = Conectar(Servidor.Puerto, "job12");
+            KNmPbper server = Conectar(Servidor.Puerto, "sql");
             object pDataOUT;
             string pStError;
             Assert.Equal(0, server.EjecutarSQL(new object[] { "SELECT 1", 12 }, out pDataOUT, out pStError));
@@ -190,39 +190,39 @@ namespace KNmPbperBD.Tests
         }
 
         [Fact]
-        public void Job14_FallaDelServidorComoCOMException()
+        public void FallaDelServidorComoCOMException()
         {
-            KNmPbper server = Conectar(Servidor.Puerto, "job14");
+            KNmPbper server = Conectar(Servidor.Puerto, "falla");
             object Params = "", OwnerData = "";
-            COMException ex = Assert.Throws<COMException>(() => server.AS_Execute("dspJob14", "", ref Params, ref OwnerData));
-            Assert.Equal("AS_Execute sin CommandText en dspJob14", ex.Message);
+            COMException ex = Assert.Throws<COMException>(() => server.AS_Execute("dspFalla", "", ref Params, ref OwnerData));
+            Assert.Equal("AS_Execute sin CommandText en dspFalla", ex.Message);
             server.Dispose();
         }
 
         [Fact]
-        public void Regla_AS_GetRecordsPreparaCommandTextYParams()
+        public void AS_GetRecordsPreparaCommandTextYParams()
         {
-            KNmPbper server = Conectar(Servidor.Puerto, "regla1");
+            KNmPbper server = Conectar(Servidor.Puerto, "preparaparams");
             int RecsOut;
             object Params = DBNull.Value, OwnerData = "";
-            server.AS_GetRecords("dspRegla", 1, out RecsOut, 0, null, ref Params, ref OwnerData);
-            Assert.Equal("AS_GetRecords (regla1): \"dspRegla\", 1, 0, \"\", [\"\"], \"\"", UltimaLlamada("regla1"));
+            server.AS_GetRecords("dspPrueba", 1, out RecsOut, 0, null, ref Params, ref OwnerData);
+            Assert.Equal("AS_GetRecords (preparaparams): \"dspPrueba\", 1, 0, \"\", [\"\"], \"\"", UltimaLlamada("preparaparams"));
             Assert.Equal("", Params);
             Params = 7;
-            server.AS_GetRecords("dspRegla", 1, out RecsOut, 0, "x", ref Params, ref OwnerData);
-            Assert.EndsWith("[7], \"\"", UltimaLlamada("regla1"));
+            server.AS_GetRecords("dspPrueba", 1, out RecsOut, 0, "x", ref Params, ref OwnerData);
+            Assert.EndsWith("[7], \"\"", UltimaLlamada("preparaparams"));
             Assert.Equal("", Params);
             Params = new object[] { "a", 2 };
-            server.AS_GetRecords("dspRegla", 1, out RecsOut, 0, "x", ref Params, ref OwnerData);
-            Assert.EndsWith("[\"a\", 2], \"\"", UltimaLlamada("regla1"));
+            server.AS_GetRecords("dspPrueba", 1, out RecsOut, 0, "x", ref Params, ref OwnerData);
+            Assert.EndsWith("[\"a\", 2], \"\"", UltimaLlamada("preparaparams"));
             server.Dispose();
         }
 
         [Fact]
-        public void Regla_DBNullSeEnviaComoArregloVacio()
+        public void DBNullSeEnviaComoArregloVacio()
         {
-            KNmPbper server = Conectar(Servidor.Puerto, "regla2");
-            Assert.Equal("dspRegla [\"\"]", server.AS_DataRequest("dspRegla", DBNull.Value));
+            KNmPbper server = Conectar(Servidor.Puerto, "dbnull");
+            Assert.Equal("dspPrueba [\"\"]", server.AS_DataRequest("dspPrueba", DBNull.Value));
             object pDataOUT;
             Assert.Equal(1, server.Generic(DBNull.Value, out pDataOUT));
             Assert.Equal(new object[] { "" }, (object[])pDataOUT);

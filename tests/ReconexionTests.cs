@@ -23,18 +23,18 @@ namespace KNmPbperBD.Tests
         }
 
         [Fact]
-        public void Job13_ReconectaIngresaDeNuevoYRepite()
+        public void ReconectaIngresaDeNuevoYRepite()
         {
-            KNmPbper server = KNmPbperTests.Conectar(Puerto, "job13");
+            KNmPbper server = KNmPbperTests.Conectar(Puerto, "reconecta");
             Reiniciar();
             int RecsOut;
             object Params = "", OwnerData = "";
-            Assert.Null(server.AS_GetRecords("dspJob13", 1, out RecsOut, 0, "", ref Params, ref OwnerData));
+            Assert.Null(server.AS_GetRecords("dspReconecta", 1, out RecsOut, 0, "", ref Params, ref OwnerData));
             string[] llamadas;
             lock (AppServer.AppServer.Llamadas)
-                llamadas = AppServer.AppServer.Llamadas.Where(l => l.Contains("job13")).ToArray();
-            Assert.Equal("ProgramLogin (): [\"job13\"]", llamadas[llamadas.Length - 2]);
-            Assert.StartsWith("AS_GetRecords (job13)", llamadas.Last());
+                llamadas = AppServer.AppServer.Llamadas.Where(l => l.Contains("reconecta")).ToArray();
+            Assert.Equal("ProgramLogin (): [\"reconecta\"]", llamadas[llamadas.Length - 2]);
+            Assert.StartsWith("AS_GetRecords (reconecta)", llamadas.Last());
             server.Dispose();
             Thread.Sleep(100);
 
@@ -44,14 +44,14 @@ namespace KNmPbperBD.Tests
             string p_txtError;
             Assert.Equal(1, server.ProgramLogin(new object[] { "" }, out p_data_out, out p_txtError));
             Reiniciar();
-            COMException ex = Assert.Throws<COMException>(() => server.AS_GetRecords("dspJob13", 1, out RecsOut, 0, "", ref Params, ref OwnerData));
+            COMException ex = Assert.Throws<COMException>(() => server.AS_GetRecords("dspReconecta", 1, out RecsOut, 0, "", ref Params, ref OwnerData));
             Assert.Equal(p_txtError, ex.Message);
         }
 
         [Fact]
-        public void Job14_ConexionPerdidaComoCOMException()
+        public void ConexionPerdidaComoCOMException()
         {
-            KNmPbper server = KNmPbperTests.Conectar(Puerto, "job14b");
+            KNmPbper server = KNmPbperTests.Conectar(Puerto, "perdida");
             Reiniciar();
             object pDataOUT;
             COMException ex = Assert.Throws<COMException>(() => server.Generic(new object[] { "x" }, out pDataOUT));
@@ -59,13 +59,13 @@ namespace KNmPbperBD.Tests
         }
 
         [Fact]
-        public void Regla_ProgramLoginSinConexionDevuelveCero()
+        public void ProgramLoginSinConexionDevuelveCero()
         {
-            KNmPbper server = KNmPbperTests.Conectar(Puerto, "regla3");
+            KNmPbper server = KNmPbperTests.Conectar(Puerto, "sinconexion");
             host.Close();
             object p_data_out;
             string p_txtError;
-            Assert.Equal(0, server.ProgramLogin(new object[] { "regla3" }, out p_data_out, out p_txtError));
+            Assert.Equal(0, server.ProgramLogin(new object[] { "sinconexion" }, out p_data_out, out p_txtError));
             Assert.Equal(0, p_data_out);
             Assert.False(string.IsNullOrEmpty(p_txtError));
         }
